@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Net;
+
+namespace SeedTCPlibv4
+{
+    [ComSourceInterfaces(typeof(mSeedTCPEvents)), ClassInterface(ClassInterfaceType.None)]
+    public class mSeedTCP : _mSeedTCP
+    {
+
+        // Event handlers declaration
+        public delegate void ScanResponseEventHandler(ref string[] HostFound);
+
+        // Events declaration
+        private ScanResponseEventHandler ScanResponseEvent;
+        public event ScanResponseEventHandler ScanResponse
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add { ScanResponseEvent = (ScanResponseEventHandler)System.Delegate.Combine(this.ScanResponseEvent, value); }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove { ScanResponseEvent = (ScanResponseEventHandler)System.Delegate.Remove(this.ScanResponseEvent, value); }
+        }
+
+        const int INIT_SUCCESS = 0;
+        const int INIT_FAILED = 1;
+
+        private SeedTCP[] Connx;
+
+        // Default constructor
+        public mSeedTCP()
+        {
+        }
+
+        public int Init(int MaxNrConnections)
+        {
+            Connx = new SeedTCP[MaxNrConnections - 1 + 1];
+            for (int i = 0; i <= (Connx.Length - 1); i += 1)
+                Connx[i] = new SeedTCP();
+            return INIT_SUCCESS;
+        }
+
+        public string[] Scan(ref string[] HostList, int Port, int msTimeout, bool Blocking)
+        {
+            string[] HL = HostList;
+            SeedScan Scn = new SeedScan();
+            Scn.StartAsync(HL, Port, msTimeout);
+            if (System.Convert.ToBoolean(Blocking))
+                return Scn.WaitScanCompletion();
+            else
+            {
+                Scn.Completed += new SeedScan.CompletedEventHandler(ScanCompletionHandler);
+                return new string[] { "SCAN_IN_PROGRESS" };
+            }
+        }
+
+        public int Connect(int ConnectionIndex, string Host, int Port, int msTimeout)
+        {
+            return Connx[ConnectionIndex].Connect(Host, Port, msTimeout);
+        }
+
+        public int Disconnect(int ConnectionIndex)
+        {
+            return Connx[ConnectionIndex].Disconnect();
+        }
+
+        public bool IsConnected(int ConnectionIndex)
+        {
+            return Connx[ConnectionIndex].IsConnected();
+        }
+
+        public int WriteCommand(int ConnectionIndex, ref byte[] cmdBuf)
+        {
+            return Connx[ConnectionIndex].WriteCommand(ref cmdBuf);
+        }
+
+        public int ReadCommandResponse(int ConnectionIndex, ref byte[] cmdBuf, int msTimeout)
+        {
+            return Connx[ConnectionIndex].ReadCommandResponse(ref cmdBuf, msTimeout);
+        }
+
+        public string[] HostAddresses()
+        {
+            string[] HostAddr;
+            IPHostEntry entry;
+            entry = Dns.GetHostByName(Dns.GetHostName());
+            IPAddress[] hostAddresses = entry.AddressList;
+            HostAddr = new string[hostAddresses.Length - 1 + 1];
+            for (int i = 0; i <= (hostAddresses.Length - 1); i += 1)
+                HostAddr[i] = hostAddresses[i].ToString();
+            return HostAddr;
+        }
+
+        private void ScanCompletionHandler(ref string[] HostFound)
+        {
+            if (ScanResponseEvent != null)
+            {
+                ScanResponseEvent(ref HostFound);
+            }
+        }
+    }
+}
