@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace SeedTCPlibv4.Tests
@@ -124,10 +123,9 @@ namespace SeedTCPlibv4.Tests
             Thread.Sleep(200);
             byte[] cmd = Encoding.ASCII.GetBytes("RST?");
             Assert.Equal(0, m.WriteCommand(0, ref cmd));
-            Task<TcpClient> second = device.AcceptTcpClientAsync();
-            Assert.True(second.Wait(5000));
-            Assert.Equal("RST?", Receive(second.Result, cmd.Length));
-            second.Result.Close();
+            Assert.True(device.Server.Poll(5000000, SelectMode.SelectRead));
+            using (TcpClient second = device.AcceptTcpClient())
+                Assert.Equal("RST?", Receive(second, cmd.Length));
             device.Stop();
         }
 
