@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SeedTCPlibv4.Tests
@@ -44,6 +45,14 @@ namespace SeedTCPlibv4.Tests
             return Encoding.ASCII.GetString(buf, 0, n);
         }
 
+        // Fails, rather than hangs, when ReadCommandResponse does not return
+        private static int ReadWithin(mSeedTCP m, byte[] resp, int msTimeout)
+        {
+            Task<int> read = Task.Run(() => m.ReadCommandResponse(0, ref resp, msTimeout));
+            Assert.True(read.Wait(10000), "ReadCommandResponse did not return");
+            return read.Result;
+        }
+
         [Fact]
         public void ConnectWriteReadDisconnect()
         {
@@ -60,7 +69,12 @@ namespace SeedTCPlibv4.Tests
                 byte[] resp = new byte[4];
                 Assert.Equal(0, m.ReadCommandResponse(0, ref resp, 2000));
                 Assert.Equal("SEED", Encoding.ASCII.GetString(resp));
+                peer.GetStream().Write(Encoding.ASCII.GetBytes("OK"), 0, 2);
+                Assert.Equal(0, m.ReadCommandResponse(0, ref resp, 2000));
+                Assert.Equal("OK\0\0", Encoding.ASCII.GetString(resp));
             }
+            // the device closed the link: no response to report
+            Assert.Equal(1, ReadWithin(m, new byte[4], 300));
             Assert.Equal(0, m.Disconnect(0));
             Assert.False(m.IsConnected(0));
             device.Stop();
@@ -135,6 +149,8 @@ namespace SeedTCPlibv4.Tests
             TcpListener device = Device();
             mSeedTCP m = Client();
             Assert.Equal(0, m.Connect(0, "127.0.0.1", Port(device), 2000));
+            Assert.Equal(1, ReadWithin(m, new byte[4], 300));
+            Assert.True(m.IsConnected(0));
             device.Stop();
             byte[] resp = new byte[4];
             Assert.Equal(1, m.ReadCommandResponse(0, ref resp, 300));

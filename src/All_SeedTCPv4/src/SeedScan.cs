@@ -112,6 +112,7 @@ namespace SeedTCPlibv4
             }
             catch (Exception ex)
             {
+                PingSender.Dispose();
                 lock (this.PingLock)
                 {
                     this.PingedList[NrHostPinged] = "";
@@ -122,6 +123,8 @@ namespace SeedTCPlibv4
 
         private void OnPingCompletion(object HostIdx, PingCompletedEventArgs EventArgs)
         {
+            ((Ping)HostIdx).PingCompleted -= OnPingCompletion;
+            ((Ping)HostIdx).Dispose();
             lock (this.PingLock)
             {
                 if (EventArgs.Reply != null && EventArgs.Reply.Status == IPStatus.Success)
@@ -153,6 +156,7 @@ namespace SeedTCPlibv4
             }
             catch (Exception ex)
             {
+                Client.Close();
                 return CONNECTION_FAILED;
             }
             Client.Close();

@@ -50,6 +50,7 @@ namespace SeedTCPlibv4
             }
             catch (Exception ex)
             {
+                Client.Close();
                 return CONNECTION_FAILED;
             }
             HostAddress = Host;
@@ -89,6 +90,8 @@ namespace SeedTCPlibv4
             }
             catch (Exception ex)
             {
+                Client.Close();
+                this.Connected = false;
                 return CONNECTION_FAILED;
             }
             return CONNECTION_SUCCESS;
@@ -149,13 +152,18 @@ namespace SeedTCPlibv4
                 try
                 {
                     Stream.ReadTimeout = msTimeout;
-                    Stream.Read(cmdBuf, 0, cmdBuf.Length);
+                    int NrRead = Stream.Read(cmdBuf, 0, cmdBuf.Length);
+                    if (NrRead == 0 && cmdBuf.Length > 0)  // the device closed the link
+                        throw new System.IO.IOException("Connection closed by the remote host");
+                    Array.Clear(cmdBuf, NrRead, cmdBuf.Length - NrRead);  // no stale bytes after the response
                     Result = COMMAND_SUCCESS;
                     break;
                 }
                 catch (Exception ex)
                 {
-                    if (Reconnect() != CONNECTION_SUCCESS)
+                    // After a read timeout the link is reopened, but the read is not retried: the response is lost
+                    SocketException SockEx = ex.InnerException as SocketException;
+                    if (Reconnect() != CONNECTION_SUCCESS || (SockEx != null && (SockEx.SocketErrorCode == SocketError.TimedOut || SockEx.SocketErrorCode == SocketError.WouldBlock)))
                     {
                         Result = COMMAND_TIMEOUT;
                         break;

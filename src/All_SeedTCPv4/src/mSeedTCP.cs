@@ -45,12 +45,13 @@ namespace SeedTCPlibv4
         {
             string[] HL = HostList;
             SeedScan Scn = new SeedScan();
+            if (!System.Convert.ToBoolean(Blocking))
+                Scn.Completed += new SeedScan.CompletedEventHandler(ScanCompletionHandler);
             Scn.StartAsync(HL, Port, msTimeout);
             if (System.Convert.ToBoolean(Blocking))
                 return Scn.WaitScanCompletion();
             else
             {
-                Scn.Completed += new SeedScan.CompletedEventHandler(ScanCompletionHandler);
                 return new string[] { "SCAN_IN_PROGRESS" };
             }
         }
