@@ -52,8 +52,8 @@ namespace SeedTCPlibv4
             int i, j;
             // Launch asynchronous ping service
             this.NrHostPinged = 0;
-            this.PingedList = new string[HostList.Length - 1 +1];
-            for (i = 0; i <= (HostList.Length - 1); i += 1)
+            this.PingedList = new string[HostList.Length];
+            for (i = 0; i < HostList.Length; i++)
             {
                 Ping(HostList[i], Timeout);
                 Thread.Sleep(3);
@@ -64,7 +64,7 @@ namespace SeedTCPlibv4
                 Thread.Sleep(10);
             }
             // Attemp TCP connection on all reachable host
-            for (j = 0; j <= (HostList.Length - 1); j += 1)
+            for (j = 0; j < HostList.Length; j++)
             {
                 if (!string.IsNullOrEmpty(this.PingedList[j]))
                 {
@@ -81,8 +81,8 @@ namespace SeedTCPlibv4
             }
             else
             {
-                Result = new string[HostFoundList.Count - 1 + 1];
-                for (i = 0; i <= (HostFoundList.Count - 1); i += 1)
+                Result = new string[HostFoundList.Count];
+                for (i = 0; i < HostFoundList.Count; i++)
                 {
                     Result[i] = Convert.ToString(this.HostFoundList[i]);
                 }

@@ -35,8 +35,8 @@ namespace SeedTCPlibv4
 
         public int Init(int MaxNrConnections)
         {
-            Connx = new SeedTCP[MaxNrConnections - 1 + 1];
-            for (int i = 0; i <= (Connx.Length - 1); i += 1)
+            Connx = new SeedTCP[MaxNrConnections];
+            for (int i = 0; i < Connx.Length; i++)
                 Connx[i] = new SeedTCP();
             return INIT_SUCCESS;
         }
@@ -87,8 +87,8 @@ namespace SeedTCPlibv4
             IPHostEntry entry;
             entry = Dns.GetHostByName(Dns.GetHostName());
             IPAddress[] hostAddresses = entry.AddressList;
-            HostAddr = new string[hostAddresses.Length - 1 + 1];
-            for (int i = 0; i <= (hostAddresses.Length - 1); i += 1)
+            HostAddr = new string[hostAddresses.Length];
+            for (int i = 0; i < hostAddresses.Length; i++)
                 HostAddr[i] = hostAddresses[i].ToString();
             return HostAddr;
         }
