@@ -138,8 +138,7 @@ namespace SeedTCPlibv4
         private int TryConnect(string Host, int Port, int msTimeout)
         {
             int Compt = 0;
-            TcpClient Client;
-            Client = new TcpClient();
+            TcpClient Client = new TcpClient();
             try
             {
                 Client.BeginConnect(Host, Port, null, null);

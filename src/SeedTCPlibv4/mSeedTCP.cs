@@ -43,12 +43,11 @@ namespace SeedTCPlibv4
 
         public string[] Scan(ref string[] HostList, int Port, int msTimeout, bool Blocking)
         {
-            string[] HL = HostList;
             SeedScan Scn = new SeedScan();
-            if (!System.Convert.ToBoolean(Blocking))
+            if (!Blocking)
                 Scn.Completed += new SeedScan.CompletedEventHandler(ScanCompletionHandler);
-            Scn.StartAsync(HL, Port, msTimeout);
-            if (System.Convert.ToBoolean(Blocking))
+            Scn.StartAsync(HostList, Port, msTimeout);
+            if (Blocking)
                 return Scn.WaitScanCompletion();
             else
             {
@@ -83,11 +82,9 @@ namespace SeedTCPlibv4
 
         public string[] HostAddresses()
         {
-            string[] HostAddr;
-            IPHostEntry entry;
-            entry = Dns.GetHostByName(Dns.GetHostName());
+            IPHostEntry entry = Dns.GetHostByName(Dns.GetHostName());
             IPAddress[] hostAddresses = entry.AddressList;
-            HostAddr = new string[hostAddresses.Length];
+            string[] HostAddr = new string[hostAddresses.Length];
             for (int i = 0; i < hostAddresses.Length; i++)
                 HostAddr[i] = hostAddresses[i].ToString();
             return HostAddr;
