@@ -121,10 +121,10 @@ namespace SeedTCPlibv4
             }
         }
 
-        private void OnPingCompletion(object HostIdx, PingCompletedEventArgs EventArgs)
+        private void OnPingCompletion(object Sender, PingCompletedEventArgs EventArgs)
         {
-            ((Ping)HostIdx).PingCompleted -= OnPingCompletion;
-            ((Ping)HostIdx).Dispose();
+            ((Ping)Sender).PingCompleted -= OnPingCompletion;
+            ((Ping)Sender).Dispose();
             lock (this.PingLock)
             {
                 if (EventArgs.Reply != null && EventArgs.Reply.Status == IPStatus.Success)
